@@ -1,4 +1,3 @@
-using Prism.Commands;
 using Prism.Mvvm;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -507,7 +506,7 @@ namespace StrategySetting.ViewModels
 
                     // Leg ratio times strategy quantity, with the sign kept. A leg ratio of -1 on
                     // a strategy Qty of 3 gives -3.
-                    qty = qty * item.Qty;
+                    qty = qty * item.SetQty;
 
                     // Symbols not starting with "TC.O" are treated as non-options. They get a
                     // delta of 1 per unit and no gamma, theta or vega.
@@ -625,7 +624,7 @@ namespace StrategySetting.ViewModels
 
                     string strPointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", symbol); //合約乘數
 
-                    qty = qty * item.Qty;
+                    qty = qty * item.SetQty;
 
                     long _bid = 0;
                     // Quote totals use leg ratio times strategy quantity and the 10,000,000,000

@@ -2,7 +2,6 @@ using I4Framework;
 using I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Events;
 using Prism.Ioc;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
@@ -13,11 +12,9 @@ using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Alrt;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Prisms.Regions;
-using Puzzle.Predefine.ViewModels.Widgets.Input;
 using StrategySetting.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -439,6 +436,7 @@ namespace StrategySetting.Views
                         // file.
                         Util.WriteString(item.Guid, null, null, Common.file);
                         viewModel.strategyItems.Remove(item);
+                        UnSubSymbols(item);
                     }
                 }
             }
@@ -461,6 +459,12 @@ namespace StrategySetting.Views
 
         private void intUpDown_qty_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
+            // Enter makes the typed multiplier the strategy's SetQty, in the file and on its row.
+            if (e.Key == Key.Enter && sender is IntegerUpDown upDown && upDown.DataContext is StrategyItem item && upDown.Value.HasValue)
+            {
+                Util.WriteString(item.Guid, "SetQty", upDown.Value.Value.ToString(), Common.file);
+                item.SetQty = upDown.Value.Value;
+            }
         }
 
         private void btn_buy_Click(object sender, RoutedEventArgs e)
@@ -490,8 +494,7 @@ namespace StrategySetting.Views
         void SendOrder(StrategyItem item, int Side)
         {
             string v_strateGuid = item.Guid;
-            // Legs and multiplier are re-read from the file at send time. Edits to the grid's
-            // multiplier cell are not used, because that binding is OneWay.
+            // Legs and multiplier are re-read from the file at send time.
             string v_symbol = Util.ReadString(v_strateGuid, "Symbol", "", Common.file, "utf-8", 1024 * 20);
             string v_qty = Util.ReadString(v_strateGuid, "Qty", "", Common.file, "utf-8", 1024 * 20);
             string v_setqty = Util.ReadString(v_strateGuid, "SetQty", "", Common.file);
@@ -560,9 +563,8 @@ namespace StrategySetting.Views
                 }
                 data.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.AUTO;
                 // Market (0) and opposite-side (1) pricing are both sent as IOC limit orders
-                // priced from the book. Type 0 crosses to the far side, ASK for a buy, and type 1
-                // rests on the near side, BID for a buy. A price type not listed here keeps
-                // OrderData's default order type.
+                // priced from the book, on the far side: ASK for a buy, BID for a sell. A price
+                // type not listed here keeps OrderData's default order type.
                 switch (item.PriceType)
                 {
                     case 0:
@@ -583,11 +585,11 @@ namespace StrategySetting.Views
                         data.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
                         if (data.BSType == Puzzle.Predefine.Domains.Services.Order.BSType.BUY)
                         {
-                            data.DisplayPrice = "BID+0T";
+                            data.DisplayPrice = "ASK+0T";
                         }
                         else
                         {
-                            data.DisplayPrice = "ASK+0T";
+                            data.DisplayPrice = "BID+0T";
                         }
                         data.TimeInForce = TimeInForce.IOC;
                         break;
