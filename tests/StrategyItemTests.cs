@@ -79,7 +79,15 @@ namespace StrategySetting.Tests
             const string near = "TC.F.SHFE.cu2701", far = "TC.F.SHFE.cu2702";
             StrategySettingViewModel viewModel = Host.NewViewModel();
             StrategyItem item = new StrategyItem(viewModel, "quote", "spread", near + "," + far, "1,-2", 3, 0, "0");
+            StrategyItem later = new StrategyItem(viewModel, "quote-later", "near", near, "1", 1, 0, "0");
             viewModel.strategyItems.Add(item);
+            viewModel.strategyItems.Add(later);
+            // A strategy added while the totals are computed must not stop the pass.
+            item.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(StrategyItem.Bid))
+                    viewModel.strategyItems.Add(new StrategyItem(viewModel, "quote-added", "far", far, "1", 1, 0, "0"));
+            };
             viewModel.SubSymbols(item);
             viewModel.SetServiceEvents();
 
@@ -87,7 +95,7 @@ namespace StrategySetting.Tests
             Host.Quotes.PushQuote(new QuoteData { Symbol = far, Bid = long.MinValue, Ask = 2 * Host.Scale, BidVolume = 1, AskVolume = 2 });
             Host.Quotes.PushGreeks(new GreeksData { Symbol = near, TheoryString = "12.75" });
             Host.Quotes.PushGreeks(new GreeksData { Symbol = far, TheoryString = "1.5" });
-            Host.WaitTotals(() => item.AskVolume != 0);
+            Host.WaitTotals(() => later.AskVolume != 0);
             viewModel.UnSetServiceEvents();
 
             Assert.Equal(37.5m, decimal.Parse(item.Bid, CultureInfo.InvariantCulture));
@@ -95,6 +103,7 @@ namespace StrategySetting.Tests
             Assert.Equal(6, item.BidVolume);
             Assert.Equal(9, item.AskVolume);
             Assert.Equal(29.25m, decimal.Parse(item.Theory, CultureInfo.InvariantCulture));
+            Assert.Equal(12.5m, decimal.Parse(later.Bid, CultureInfo.InvariantCulture));
         }
     }
 }

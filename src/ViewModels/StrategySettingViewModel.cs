@@ -75,7 +75,8 @@ namespace StrategySetting.ViewModels
         private System.Threading.Timer greeksTimer;
         private System.Threading.Timer quoteTimer;
         /// <summary>
-        /// Guards only the subscription maps, in SubSymbols and UnSubSymbols.
+        /// Guards the subscription maps and the values kept per symbol, between the subscription
+        /// calls, the quote and Greeks handlers and the timer callbacks.
         /// </summary>
         object lockObj = new object();
 
@@ -159,86 +160,92 @@ namespace StrategySetting.ViewModels
 
         private void OnQuoteData(string symbol, Puzzle.Predefine.Domains.Services.Quote.QuoteData quote)
         {
-            bool doUpdate = false;
-
-            List<string> list_guid = dict_guid_sub_symbol.Keys.ToList();
-
-            foreach (string guid in list_guid)
+            lock (lockObj)
             {
-                // Matched on quote.Symbol. The loop stops at the first strategy holding the
-                // symbol, because values are stored per symbol, not per strategy.
-                if (dict_guid_sub_symbol[guid].Contains(quote.Symbol))
+                bool doUpdate = false;
+
+                List<string> list_guid = dict_guid_sub_symbol.Keys.ToList();
+
+                foreach (string guid in list_guid)
+                {
+                    // Matched on quote.Symbol. The loop stops at the first strategy holding the
+                    // symbol, because values are stored per symbol, not per strategy.
+                    if (dict_guid_sub_symbol[guid].Contains(quote.Symbol))
+                    {
+                        doUpdate = true;
+
+                        // long.MinValue marks a missing price and is stored as 0. Negative volumes are
+                        // also stored as 0.
+                        dict_symbol_bid[quote.Symbol] = (quote.Bid == long.MinValue) ? 0 : quote.Bid;
+                        dict_symbol_ask[quote.Symbol] = (quote.Ask == long.MinValue) ? 0 : quote.Ask;
+                        dict_symbol_bidVolume[quote.Symbol] = (quote.BidVolume < 0) ? 0 : quote.BidVolume;
+                        dict_symbol_askVolume[quote.Symbol] = (quote.AskVolume < 0) ? 0 : quote.AskVolume;
+
+                        StartQuoteTimer();
+                        break;
+                    }
+                }
+
+                // Underlying quotes are kept even when the underlying is not itself a leg, because
+                // gamma needs its TradingPrice. Such a quote triggers only the Greeks recalculation.
+                if (dict_underlying_sub_count.ContainsKey(quote.Symbol))
                 {
                     doUpdate = true;
-
-                    // long.MinValue marks a missing price and is stored as 0. Negative volumes are
-                    // also stored as 0.
-                    dict_symbol_bid[quote.Symbol] = (quote.Bid == long.MinValue) ? 0 : quote.Bid;
-                    dict_symbol_ask[quote.Symbol] = (quote.Ask == long.MinValue) ? 0 : quote.Ask;
-                    dict_symbol_bidVolume[quote.Symbol] = (quote.BidVolume < 0) ? 0 : quote.BidVolume;
-                    dict_symbol_askVolume[quote.Symbol] = (quote.AskVolume < 0) ? 0 : quote.AskVolume;
-
-                    StartQuoteTimer();
-                    break;
                 }
-            }
 
-            // Underlying quotes are kept even when the underlying is not itself a leg, because
-            // gamma needs its TradingPrice. Such a quote triggers only the Greeks recalculation.
-            if (dict_underlying_sub_count.ContainsKey(quote.Symbol))
-            {
-                doUpdate = true;
-            }
+                if (doUpdate == false)
+                    return;
 
-            if (doUpdate == false)
-                return;
-
-            if (dict_underlying_sub_count.ContainsKey(quote.Symbol))
-            {
-                dict_underlying_price[quote.Symbol] = quote.TradingPrice;
-                StartGreeksTimer();
+                if (dict_underlying_sub_count.ContainsKey(quote.Symbol))
+                {
+                    dict_underlying_price[quote.Symbol] = quote.TradingPrice;
+                    StartGreeksTimer();
+                }
             }
         }
 
         private void OnGreeksData(string symbol, Puzzle.Predefine.Domains.Services.Quote.GreeksData greeks)
         {
-            bool doUpdate = false;
-
-            List<string> list_guid = dict_guid_sub_symbol.Keys.ToList();
-            foreach (string guid in list_guid)
+            lock (lockObj)
             {
-                if (dict_guid_sub_symbol[guid].Contains(greeks.Symbol))
+                bool doUpdate = false;
+
+                List<string> list_guid = dict_guid_sub_symbol.Keys.ToList();
+                foreach (string guid in list_guid)
                 {
-                    doUpdate = true;
+                    if (dict_guid_sub_symbol[guid].Contains(greeks.Symbol))
+                    {
+                        doUpdate = true;
 
-                    // The theoretical value feeds the quote totals, so it arms the quote timer
-                    // rather than the Greeks timer.
-                    dict_symbol_theory[greeks.Symbol] = greeks.TheoryString;
+                        // The theoretical value feeds the quote totals, so it arms the quote timer
+                        // rather than the Greeks timer.
+                        dict_symbol_theory[greeks.Symbol] = greeks.TheoryString;
 
-                    StartQuoteTimer();
-                    break;
+                        StartQuoteTimer();
+                        break;
+                    }
                 }
-            }
 
-            foreach (string guid in list_guid)
-            {
-                if (dict_guid_sub_symbol[guid].Contains(greeks.Symbol))
+                foreach (string guid in list_guid)
                 {
-                    doUpdate = true;
-                    break;
+                    if (dict_guid_sub_symbol[guid].Contains(greeks.Symbol))
+                    {
+                        doUpdate = true;
+                        break;
+                    }
                 }
+
+                if (doUpdate == false)
+                    return;
+
+                // long.MinValue marks a missing Greek and is stored as 0.
+                dict_symbol_delta[greeks.Symbol] = (greeks.Delta == long.MinValue) ? 0 : greeks.Delta;
+                dict_symbol_gamma[greeks.Symbol] = (greeks.Gamma == long.MinValue) ? 0 : greeks.Gamma;
+                dict_symbol_theta[greeks.Symbol] = (greeks.Theta == long.MinValue) ? 0 : greeks.Theta;
+                dict_symbol_vega[greeks.Symbol] = (greeks.Vega == long.MinValue) ? 0 : greeks.Vega;
+
+                StartGreeksTimer();
             }
-
-            if (doUpdate == false)
-                return;
-
-            // long.MinValue marks a missing Greek and is stored as 0.
-            dict_symbol_delta[greeks.Symbol] = (greeks.Delta == long.MinValue) ? 0 : greeks.Delta;
-            dict_symbol_gamma[greeks.Symbol] = (greeks.Gamma == long.MinValue) ? 0 : greeks.Gamma;
-            dict_symbol_theta[greeks.Symbol] = (greeks.Theta == long.MinValue) ? 0 : greeks.Theta;
-            dict_symbol_vega[greeks.Symbol] = (greeks.Vega == long.MinValue) ? 0 : greeks.Vega;
-
-            StartGreeksTimer();
         }
 
         private void SymbolInfoService_SymbolInfoUpdate()
@@ -480,6 +487,7 @@ namespace StrategySetting.ViewModels
 
             var _list_strategyItems = strategyItems.ToList();
 
+            lock (lockObj)
             foreach (StrategyItem item in _list_strategyItems)
             {
                 decimal delta = 0;
@@ -608,7 +616,9 @@ namespace StrategySetting.ViewModels
 
             string isInteger = I4Framework.Func.GetAppGlobalPermanentData("MarginIsInteger", "0");
 
-            foreach (StrategyItem item in strategyItems)
+            // Iterates a copy, since strategies are added and removed on the UI thread.
+            lock (lockObj)
+            foreach (StrategyItem item in strategyItems.ToList())
             {
                 decimal bid = 0;
                 decimal ask = 0;

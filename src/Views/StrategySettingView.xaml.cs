@@ -236,7 +236,7 @@ namespace StrategySetting.Views
                         if (!string.IsNullOrEmpty(v_name) && !string.IsNullOrEmpty(v_symbol) && !string.IsNullOrEmpty(v_qty))
                         {
                             int v_intSetQty = 1;
-                            if (!int.TryParse(v_setqty, out v_intSetQty))
+                            if (!int.TryParse(v_setqty, out v_intSetQty) || v_intSetQty <= 0)
                             {
                                 v_intSetQty = 1;
                             }
@@ -324,8 +324,8 @@ namespace StrategySetting.Views
 
                                     int v_intSetQty = 1;
                                     int.TryParse(v_setqty, out v_intSetQty);
-                                    // Unlike the single-item path, a parsed zero or negative
-                                    // SetQty is also forced to 1 here.
+                                    // A parsed zero or negative SetQty is also forced to 1, as in
+                                    // the single-item path and at send time.
                                     if (v_intSetQty <= 0)
                                     {
                                         v_intSetQty = 1;
@@ -499,7 +499,7 @@ namespace StrategySetting.Views
             string v_qty = Util.ReadString(v_strateGuid, "Qty", "", Common.file, "utf-8", 1024 * 20);
             string v_setqty = Util.ReadString(v_strateGuid, "SetQty", "", Common.file);
             int v_intSetQty = 1;
-            if (!int.TryParse(v_setqty, out v_intSetQty))
+            if (!int.TryParse(v_setqty, out v_intSetQty) || v_intSetQty <= 0)
             {
                 v_intSetQty = 1;
             }
