@@ -425,12 +425,12 @@ namespace StrategySetting.Views
             {
                 if (button.Tag is StrategyItem item)
                 {
-                    DialogWindow dailog = new DialogWindow(false);
-                    dailog.txtBlock1.Text = Func.GetResource("StrategySetting.DeleteConfirm", "是否确定删除策略：[NAME]？").ToString().Replace("[NAME]", item.Name);
-                    dailog.btn_ok.Content = Func.GetResource("StrategySetting.Delete", "删除").ToString();
-                    dailog.Owner = Window.GetWindow(this);
-                    dailog.ShowDialog();
-                    if (dailog.DialogResult != null && dailog.DialogResult == true)
+                    DialogWindow dialog = new DialogWindow(false);
+                    dialog.txtBlock1.Text = Func.GetResource("StrategySetting.DeleteConfirm", "是否确定删除策略：[NAME]？").ToString().Replace("[NAME]", item.Name);
+                    dialog.btn_ok.Content = Func.GetResource("StrategySetting.Delete", "删除").ToString();
+                    dialog.Owner = Window.GetWindow(this);
+                    dialog.ShowDialog();
+                    if (dialog.DialogResult != null && dialog.DialogResult == true)
                     {
                         // Passing a null key removes the whole section for this strategy from the
                         // file.
@@ -493,11 +493,11 @@ namespace StrategySetting.Views
 
         void SendOrder(StrategyItem item, int Side)
         {
-            string v_strateGuid = item.Guid;
+            string v_strategyGuid = item.Guid;
             // Legs and multiplier are re-read from the file at send time.
-            string v_symbol = Util.ReadString(v_strateGuid, "Symbol", "", Common.file, "utf-8", 1024 * 20);
-            string v_qty = Util.ReadString(v_strateGuid, "Qty", "", Common.file, "utf-8", 1024 * 20);
-            string v_setqty = Util.ReadString(v_strateGuid, "SetQty", "", Common.file);
+            string v_symbol = Util.ReadString(v_strategyGuid, "Symbol", "", Common.file, "utf-8", 1024 * 20);
+            string v_qty = Util.ReadString(v_strategyGuid, "Qty", "", Common.file, "utf-8", 1024 * 20);
+            string v_setqty = Util.ReadString(v_strategyGuid, "SetQty", "", Common.file);
             int v_intSetQty = 1;
             if (!int.TryParse(v_setqty, out v_intSetQty) || v_intSetQty <= 0)
             {
@@ -517,12 +517,12 @@ namespace StrategySetting.Views
                 var ta = GetAccount(symbol);
                 if (ta is null)
                 {
-                    DialogWindow format = new DialogWindow(false);
-                    format.txtBlock1.Text = Func.GetResource("StrategySetting.SetOrderAccount", "請設定下單账号").ToString().Replace("[NAME]", item.Name);
-                    format.btn_ok.Content = Func.GetResource("StrategySetting.Close", "关闭").ToString();
-                    format.Owner = Window.GetWindow(this);
-                    format.btn_no.Visibility = Visibility.Collapsed;
-                    format.ShowDialog();
+                    DialogWindow dialog = new DialogWindow(false);
+                    dialog.txtBlock1.Text = Func.GetResource("StrategySetting.SetOrderAccount", "請設定下單账号").ToString().Replace("[NAME]", item.Name);
+                    dialog.btn_ok.Content = Func.GetResource("StrategySetting.Close", "关闭").ToString();
+                    dialog.Owner = Window.GetWindow(this);
+                    dialog.btn_no.Visibility = Visibility.Collapsed;
+                    dialog.ShowDialog();
                     return;
                 }
             }
@@ -542,7 +542,7 @@ namespace StrategySetting.Views
 
                 OrderData data = new OrderData();
                 data.UserKey3 = "Blocktrader"; //固定字段Blocktrader
-                data.Strategy = v_strateGuid + "_" + hashCodeStr;
+                data.Strategy = v_strategyGuid + "_" + hashCodeStr;
                 data.BrokerId = ta.BrokerId;
                 data.AccountId = ta.AccountId;
                 data.Symbol = hotsymbol;
@@ -625,16 +625,16 @@ namespace StrategySetting.Views
                             foreach (string v_slicedata in order_sliced_setting.Split(','))
                             {
                                 // Each entry is expected as "KEY:VALUE". An entry with no colon
-                                // makes dzs[1] throw when its key is TYPE or QTY.
-                                string[] dzs = v_slicedata.Split(':');
-                                if (dzs[0] == "TYPE")
+                                // makes keyValue[1] throw when its key is TYPE or QTY.
+                                string[] keyValue = v_slicedata.Split(':');
+                                if (keyValue[0] == "TYPE")
                                 {
-                                    int.TryParse(dzs[1], out slice_type);
+                                    int.TryParse(keyValue[1], out slice_type);
                                     continue;
                                 }
-                                if (dzs[0] == "QTY")
+                                if (keyValue[0] == "QTY")
                                 {
-                                    int.TryParse(dzs[1], out cache_qty);
+                                    int.TryParse(keyValue[1], out cache_qty);
                                     continue;
                                 }
                             }
@@ -695,7 +695,7 @@ namespace StrategySetting.Views
                 // History goes under section "<strategyGuid>_<sendId>" with one key per leg,
                 // "OrderSetting_<symbol>,<broker>-<account>". Two legs on the same symbol and
                 // account overwrite each other's entry.
-                Util.WriteString(v_strateGuid + "_" + hashCodeStr, "OrderSetting_" + hotsymbol + "," + ta.BrokerId + "-" + ta.AccountId, cache_orderdata.ToString(Formatting.None), Common.file_history);
+                Util.WriteString(v_strategyGuid + "_" + hashCodeStr, "OrderSetting_" + hotsymbol + "," + ta.BrokerId + "-" + ta.AccountId, cache_orderdata.ToString(Formatting.None), Common.file_history);
                 #endregion
 
                 TradeAPI.SendOrder(data);
@@ -706,8 +706,8 @@ namespace StrategySetting.Views
             }
             // These are written after the loop, so a send that ends early (price type 2 or 3)
             // leaves per-leg entries in history without Name and SendTime.
-            Util.WriteString(v_strateGuid + "_" + hashCodeStr, "Name", item.Name, Common.file_history);
-            Util.WriteString(v_strateGuid + "_" + hashCodeStr, "SendTime", timeStr, Common.file_history);
+            Util.WriteString(v_strategyGuid + "_" + hashCodeStr, "Name", item.Name, Common.file_history);
+            Util.WriteString(v_strategyGuid + "_" + hashCodeStr, "SendTime", timeStr, Common.file_history);
         }
 
         TradingAccount GetAccount(string symbol)
