@@ -485,10 +485,8 @@ namespace StrategySetting.ViewModels
 
             string isInteger = I4Framework.Func.GetAppGlobalPermanentData("MarginIsInteger", "0");
 
-            var _list_strategyItems = strategyItems.ToList();
-
             lock (lockObj)
-            foreach (StrategyItem item in _list_strategyItems)
+            foreach (StrategyItem item in strategyItems.ToList())
             {
                 decimal delta = 0;
                 decimal gamma = 0;
@@ -631,8 +629,6 @@ namespace StrategySetting.ViewModels
                 foreach (string symbol in list_symbols)
                 {
                     int qty = item.dict_SymbolQty[symbol];
-
-                    string strPointValue = TCoreAPI.Util.GetSingleInstrumentInfo("6", symbol); //合約乘數
 
                     qty = qty * item.SetQty;
 

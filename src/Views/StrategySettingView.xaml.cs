@@ -190,8 +190,7 @@ namespace StrategySetting.Views
             {
                 if (!string.IsNullOrEmpty(StrategyGuid))
                 {
-                    string o_strGuid = StrategyGuid;
-                    var v_keys = Util.ReadKeys(o_strGuid, Common.file);
+                    var v_keys = Util.ReadKeys(StrategyGuid, Common.file);
                     if (v_keys != null)
                     {
                         string v_name = "";
@@ -204,32 +203,32 @@ namespace StrategySetting.Views
                         {
                             if (key == "Name")
                             {
-                                v_name = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_name = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                             if (key == "Symbol")
                             {
-                                v_symbol = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_symbol = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                             if (key == "Qty")
                             {
-                                v_qty = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_qty = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                             if (key == "SetQty")
                             {
-                                v_setqty = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_setqty = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                             if (key == "PriceType")
                             {
-                                v_pricetype = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_pricetype = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                             if (key == "Sliced")
                             {
-                                v_sliced = Util.ReadString(o_strGuid, key, "", Common.file);
+                                v_sliced = Util.ReadString(StrategyGuid, key, "", Common.file);
                                 continue;
                             }
                         }
@@ -243,7 +242,7 @@ namespace StrategySetting.Views
                             int v_intPriceType = 0;
                             int.TryParse(v_pricetype, out v_intPriceType);
 
-                            StrategyItem item = new StrategyItem(viewModel, o_strGuid, v_name, v_symbol, v_qty, v_intSetQty, v_intPriceType, v_sliced);
+                            StrategyItem item = new StrategyItem(viewModel, StrategyGuid, v_name, v_symbol, v_qty, v_intSetQty, v_intPriceType, v_sliced);
 
                             // This path adds a single item and marshals the add onto the UI
                             // thread. The full reload below touches the collection directly and so
